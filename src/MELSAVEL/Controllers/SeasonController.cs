@@ -1,0 +1,20 @@
+using System.Web;
+using System.Web.Mvc;
+
+namespace MELSAVEL.Season
+{
+    public class SeasonController : Controller
+    {
+        /// <summary>Saves a season's info.</summary>
+        /// <param name="season">The season model.</param>
+        /// <returns>Redirect to the season index.</returns>
+        [HttpPost]
+        public ActionResult Save(Model season)
+        {
+            if (season.Valid()) TempData["Success"] = "Season saved successfully.";
+            else TempData["Error"] = "Parameters invalid. Please try again.";
+
+            return Redirect("/league/" + season.LeagueId + "/seasons");
+        }
+    }
+}
