@@ -181,6 +181,11 @@ namespace MELSAVEL.Game
 
         public static void CalculateGameStats(List<Game.Model> games, List<Goal.Model> goals, List<Shootout.Model> shootouts)
         {
+            foreach (var gm in games)
+            {
+                gm.Goals = goals.Where(gl => gl.GameId == gm.GameId).ToList();
+                gm.Shootouts = shootouts.Where(sh => sh.GameId == gm.GameId).ToList();
+            }
         }
     }
 }

@@ -1,10 +1,13 @@
+namespace MELSAVEL.Util
+{
 public enum PenaltyType
 {
-    Minor_Penalty = 0,
+    Minor = 0,
     Double_Minor = 1,
-    Major_Penalty = 2,
+    Major = 2,
     Misconduct = 3,
     Game_Misconduct = 4,
-    Match_Penalty = 5,
+    Match = 5,
     Penalty_Shot = 6
+}
 }

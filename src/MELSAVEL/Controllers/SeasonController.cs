@@ -11,7 +11,11 @@ namespace MELSAVEL.Season
         [HttpPost]
         public ActionResult Save(Model season)
         {
-            if (season.Valid()) TempData["Success"] = "Season saved successfully.";
+            if (season.Valid())
+            {
+                if (Repo.Save(season)) TempData["Success"] = "Season saved successfully.";
+                else TempData["Error"] = "Server error. Please try again shortly.";
+            }
             else TempData["Error"] = "Parameters invalid. Please try again.";
 
             return Redirect("/league/" + season.LeagueId + "/seasons");

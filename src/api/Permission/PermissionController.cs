@@ -11,12 +11,12 @@ namespace MELSAVEL.Permission {
 			if (profileId > 0)
 			{
 				// load the profile of the signed in user, to be used in email notifications
-				var profile = Profile.Repo.GetProfile(profileId);
+				var profile = MELSAVEL.Profile.Repo.GetProfile(profileId);
 				// verify that submitted email is formatted properly
 				if (Util.Helpers.ValidEmail(email))
 				{
 					// load this profile
-					var newProfile = Profile.Repo.GetProfile(email);
+					var newProfile = MELSAVEL.Profile.Repo.GetProfile(email);
 					// if we got a valid response it means there's a valid record with this email.
 					// if not we won't even bother with an error since the email won't get
 					// replies anyway so we can pretend it went fine
@@ -48,7 +48,7 @@ namespace MELSAVEL.Permission {
 						p.FirstName = "";
 						p.LastName = "";
 						var key = Util.Helpers.RandomString(8);
-						var id = Profile.Repo.CreateProfile(p, key);
+						var id = MELSAVEL.Profile.Repo.CreateProfile(p, key);
 						if (id > 0)
 						{
 							// now that we've created a profile record successfully, we've got

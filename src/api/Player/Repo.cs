@@ -6,7 +6,7 @@ namespace MELSAVEL.Player {
 	public class Repo
 	{
 		public static string Query = 
-			"SELECT i.InstanceId, p.PlayerId, i.TeamId, p.FirstName, p.LastName, i.Number "+
+			"SELECT i.InstanceId, p.PlayerId, i.TeamId, p.FirstName, p.LastName, i.Number, i.Position "+
 			"FROM Players2 p INNER JOIN PlayerToTeam i ON i.PlayerId = p.PlayerId ";
 
 		public static string StatsQuery =

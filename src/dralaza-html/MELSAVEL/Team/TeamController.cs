@@ -1,7 +1,7 @@
 using MELSAVEL.Game;
 using System;
 using System.Web.Mvc;
-using PH.Util;
+using MELSAVEL.Util;
 using MELSAVEL.League;
 using MELSAVEL.Season;
 using MELSAVEL.Permission;
@@ -98,11 +98,11 @@ namespace MELSAVEL.Team
                     e.End = e.Start.AddHours(1);
                     if (g.Completed)
                     {
-                        e.Summary = g.Away.Name + @" (" + g.AwayScore + @") @ " + g.Home.Name + @" (" + g.HomeScore + @") ";
+                        e.Summary = g.AwayName + @" (" + g.AwayScore + @") @ " + g.HomeName + @" (" + g.HomeScore + @") ";
                     }
                     else
                     {
-                        e.Summary = g.Away.Name + @" @ " + g.Home.Name;
+                        e.Summary = g.AwayName + @" @ " + g.HomeName;
                     }
                     e.Location = g.Location;
                 }

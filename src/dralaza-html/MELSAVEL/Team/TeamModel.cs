@@ -4,7 +4,7 @@ using MELSAVEL.GameRoster;
 using MELSAVEL.League;
 using MELSAVEL.Penalty;
 using MELSAVEL.Player;
-using PH.Shootout;
+using MELSAVEL.Shootout;
 using System.Collections.Generic;
 
 namespace MELSAVEL.Team
