@@ -4,12 +4,12 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
 
+dotnet build tests/MELSAVEL.Tests.csproj -nologo -v q   # builds the site too
+
 mkdir -p run
 setsid bash scripts/start.sh --fresh > run/site.log 2>&1 &
 site=$!
 trap 'kill -- -$site 2>/dev/null; wait $site 2>/dev/null' EXIT
-
-dotnet build tests/MELSAVEL.Tests.csproj -nologo -v q
 for i in $(seq 1 120); do
     code=$(curl -s -o /dev/null -w '%{http_code}' http://localhost:8080/league/999 || true)
     [[ $code == 404 ]] && break

@@ -1,8 +1,9 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Web;
-using System.Web.Hosting;
 
 namespace MELSAVEL.Util
 {
@@ -49,9 +50,11 @@ namespace MELSAVEL.Util
         {
             using (var client = new SmtpClient())
             {
-                // a relative pickup folder is taken from the site folder
-                if (client.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory && !Path.IsPathRooted(client.PickupDirectoryLocation))
-                    client.PickupDirectoryLocation = Directory.CreateDirectory(HostingEnvironment.MapPath("~/" + client.PickupDirectoryLocation)).FullName;
+                // Mono's SmtpClient reads the host but not the delivery method; a relative pickup folder is in the site folder
+                var settings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                client.DeliveryMethod = settings.DeliveryMethod;
+                if (settings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                    client.PickupDirectoryLocation = Directory.CreateDirectory(Path.Combine(HttpRuntime.AppDomainAppPath, settings.SpecifiedPickupDirectory.PickupDirectoryLocation)).FullName;
 
                 client.Send(new MailMessage { To = { to }, Subject = subject, Body = body });
             }
