@@ -85,7 +85,7 @@ namespace MELSAVEL.Tests
             {
                 connection.Open();
                 var value = command(connection, sql, values).ExecuteScalar();
-                return value == null ? null : Convert.ToString(value);
+                return value == null || value == DBNull.Value ? null : Convert.ToString(value);
             }
         }
 
