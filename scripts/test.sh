@@ -9,7 +9,7 @@ dotnet build tests/MELSAVEL.Tests.csproj -nologo -v q   # builds the site too
 mkdir -p run
 setsid bash scripts/start.sh --fresh > run/site.log 2>&1 &
 site=$!
-trap 'kill -- -$site 2>/dev/null; wait $site 2>/dev/null' EXIT
+trap 'kill -- -$site 2>/dev/null; wait $site 2>/dev/null || true' EXIT
 for i in $(seq 1 120); do
     code=$(curl -s -o /dev/null -w '%{http_code}' http://localhost:8080/league/999 || true)
     [[ $code == 404 ]] && break
@@ -17,4 +17,8 @@ for i in $(seq 1 120); do
     sleep 2
 done
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
-mono "${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/MELSAVEL.Tests.dll -parallel none
+status=0
+mono "${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/MELSAVEL.Tests.dll -parallel none | tee run/tests.log || status=$?
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' run/tests.log |
+    { read -r total errors failed; echo "tests: $((total - errors - failed)) passed, $((errors + failed)) failed"; }
+exit $status
