@@ -11,9 +11,15 @@ namespace MELSAVEL.League
 
         // games of the season, and their goals and shootouts; @sn is the season
         private static string gameQuery = Game.Repo.Query.Replace("@sn := ", "") + "WHERE gm.SeasonId = @sn ORDER BY gm.Date, gm.Time;" +
-                                          Goal.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = gl.GameId WHERE gm.SeasonId = @sn;" +
-                                          Shootout.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = sh.GameId WHERE gm.SeasonId = @sn;";
+                                          ofGames(Goal.Repo.Query, "gl", "gm.SeasonId = @sn;") +
+                                          ofGames(Shootout.Repo.Query, "sh", "gm.SeasonId = @sn;");
         private static string statsFilter = "gm.SeasonId = @sn AND gm.Completed = 1 AND gm.GameType = 0;";
+
+        /// <summary>A repository's query, over rows of alias, limited to the games that the filter selects.</summary>
+        private static string ofGames(string query, string alias, string filter)
+        {
+            return query + "INNER JOIN Games2 gm ON gm.GameId = " + alias + ".GameId WHERE " + filter;
+        }
 
         /// <summary>Gets a league with its current season's teams.</summary>
         /// <param name="leagueId">The league ID.</param>
@@ -40,9 +46,9 @@ namespace MELSAVEL.League
         public static Model GetStandings(int leagueId, int? seasonId)
         {
             string query = Game.Repo.Query.Replace("@sn := ", "") + "WHERE " + statsFilter +
-                           Goal.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = gl.GameId WHERE " + statsFilter +
-                           Shootout.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = sh.GameId WHERE " + statsFilter +
-                           Penalty.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = pn.GameId WHERE " + statsFilter;
+                           ofGames(Goal.Repo.Query, "gl", statsFilter) +
+                           ofGames(Shootout.Repo.Query, "sh", statsFilter) +
+                           ofGames(Penalty.Repo.Query, "pn", statsFilter);
 
             Model league = getLeague(leagueId, seasonId, query, new string[] { "Games", "Goals", "Shootouts", "Penalties" });
             league.CalculateTeamStats();
@@ -70,9 +76,9 @@ namespace MELSAVEL.League
         public static Model GetPointLeaders(int leagueId, int? seasonId)
         {
             string query = Player.Repo.Query + "WHERE i.SeasonId = @sn;" +
-                           Goal.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = gl.GameId WHERE " + statsFilter +
-                           Penalty.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = pn.GameId WHERE " + statsFilter +
-                           GameRoster.Repo.Query + "INNER JOIN Games2 gm ON gm.GameId = gr.GameId WHERE " + statsFilter;
+                           ofGames(Goal.Repo.Query, "gl", statsFilter) +
+                           ofGames(Penalty.Repo.Query, "pn", statsFilter) +
+                           ofGames(GameRoster.Repo.Query, "gr", statsFilter);
 
             Model league = getLeague(leagueId, seasonId, query, new string[] { "Players", "Goals", "Penalties", "Rosters" });
             league.CalculateLeaders();
