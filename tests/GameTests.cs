@@ -131,6 +131,9 @@ namespace MELSAVEL.Tests
             Assert.Contains("Forfeit by " + lg.TeamNames[1] + " No show", page.Text);
             Assert.Equal("1 0 1", Site.Scalar("SELECT CONCAT(Completed, ' ', AwayForfeit, ' ', HomeForfeit) FROM Games2 WHERE GameId = @0", game));
 
+            string deleteForm = "<form method=\"post\" action=\"/game/delete\"><input type=\"hidden\" name=\"gameId\" value=\"" + game + "\" />";
+            Assert.DoesNotContain("action=\"/game/delete\"", new Site().Get(schedule).Html);
+            Assert.Contains(deleteForm, admin.Get(schedule).Html);
             page = admin.PostFrom(schedule, "/game/delete", "gameId", game.ToString());
             Assert.Equal(schedule, page.Path);
             Assert.Contains("Game deleted successfully.", page.Text);
