@@ -28,10 +28,21 @@ namespace MELSAVEL.Tests
             Assert.Equal("OTL, 1 - 2", overtime.Result(false));
             Assert.Equal("Final - OT", overtime.Status);
 
-            var forfeit = game(1);
+            var forfeit = game();
             forfeit.HomeForfeit = true;
             Assert.Equal("FL", forfeit.Result(true));
             Assert.Equal("FW", forfeit.Result(false));
+        }
+
+        [Fact]
+        public void NumberOnlyScorersOfBothTeamsCountForTheirOwnTeam()
+        {
+            var g = game(1, 1);
+            g.Goals.ForEach(gl => gl.Scorer = 9);
+            g.Rosters = new List<GameRoster.Model>();
+            g.Penalties = new List<Penalty.Model>();
+            g.CalculateStats();
+            Assert.Equal(new[] { "2 #9 1", "1 #9 1" }, g.Rosters.ConvertAll(r => r.TeamId + " #" + r.Number + " " + r.Goals));
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace MELSAVEL.Game
         public string Result(bool home)
         {
             string result = "";
-            if (!InProgress)
+            if (!InProgress && !Forfeit)
                 return "";
 
             if (!Completed)
@@ -220,7 +220,7 @@ namespace MELSAVEL.Game
             if (!playerId.HasValue)
                 return null;
 
-            if (playerId < 126) // Number only
+            if (playerId < 200) // Number only
                 return "#" + playerId;
 
             var player = Players.FirstOrDefault(p => p.PlayerId == playerId);
@@ -242,7 +242,7 @@ namespace MELSAVEL.Game
                 orderedPlayers.Add(new Player.Model { PlayerId = _roster, Number = _roster });
             }
 
-            foreach (var player in Players.Where(p => p.TeamId == teamId).OrderByDescending(pl => pl.Number.HasValue).ThenBy(pl => pl.Number))
+            foreach (var player in orderedPlayers.OrderByDescending(pl => pl.Number.HasValue).ThenBy(pl => pl.Number))
             {
                 result += string.Format("<option value = '{0}'>{1}</option>", player.PlayerId, WebUtility.HtmlEncode(player.NameWithNumber));
             }
@@ -264,7 +264,7 @@ namespace MELSAVEL.Game
             // Goals/Assists
             foreach (var goal in Goals.Where(gl => gl.GameId == GameId))
             {
-                GameRoster.Model rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == goal.Scorer);
+                GameRoster.Model rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == goal.Scorer && r.TeamId == goal.TeamId);
                 if (rosterPlayer == null)
                 {
                     rosterPlayer = new GameRoster.Model { PlayerId = goal.Scorer, TeamId = goal.TeamId };
@@ -275,7 +275,7 @@ namespace MELSAVEL.Game
 
                 if (goal.PrimaryAssist.HasValue)
                 {
-                    rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == goal.PrimaryAssist);
+                    rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == goal.PrimaryAssist && r.TeamId == goal.TeamId);
                     if (rosterPlayer == null)
                     {
                         rosterPlayer = new GameRoster.Model { PlayerId = goal.PrimaryAssist.Value, TeamId = goal.TeamId };
@@ -286,7 +286,7 @@ namespace MELSAVEL.Game
 
                 if (goal.SecondaryAssist.HasValue)
                 {
-                    rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == goal.SecondaryAssist);
+                    rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == goal.SecondaryAssist && r.TeamId == goal.TeamId);
                     if (rosterPlayer == null)
                     {
                         rosterPlayer = new GameRoster.Model { PlayerId = goal.SecondaryAssist.Value, TeamId = goal.TeamId };
@@ -299,7 +299,7 @@ namespace MELSAVEL.Game
             // Penalties
             foreach (var penalty in Penalties)
             {
-                GameRoster.Model rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == penalty.Player);
+                GameRoster.Model rosterPlayer = Rosters.FirstOrDefault(r => r.PlayerId == penalty.Player && r.TeamId == penalty.TeamId);
                 if (rosterPlayer == null)
                 {
                     rosterPlayer = new GameRoster.Model { PlayerId = penalty.Player, TeamId = penalty.TeamId };
@@ -311,7 +311,7 @@ namespace MELSAVEL.Game
             // Names
             foreach (var r in Rosters)
             {
-                if (r.PlayerId > 100)
+                if (r.PlayerId >= 200)
                 {
                     var p = Players.FirstOrDefault(p2 => p2.PlayerId == r.PlayerId);
                     if (p != null)
