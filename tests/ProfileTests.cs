@@ -39,11 +39,11 @@ namespace MELSAVEL.Tests
             Assert.Contains("Sign in failed.", site.SignIn(email, "wrong password").Text);
             Assert.Equal("/profile/manage", site.SignIn(email, Password, true).Path);
 
-            // a later visit with only the remembered cookies
+            // a later visit with only the lasting cookies, none of which holds the password
             var later = new Site();
-            foreach (Cookie c in site.Cookies.GetCookies(new Uri(Site.Url))) if (c.Name == "_aspy" || c.Name == "_aspz") later.Cookies.Add(c);
+            foreach (Cookie c in site.Cookies.GetCookies(new Uri(Site.Url))) if (c.Expires > DateTime.Now.AddDays(29)) later.Cookies.Add(c);
             Assert.Equal("/profile/manage", later.Get("/profile/manage").Path);
-            Assert.NotNull(later.Cookies.GetCookies(new Uri(Site.Url))["_aspx"]);
+            Assert.Null(site.Cookies.GetCookies(new Uri(Site.Url))["_aspz"]);
 
             Assert.Equal("/profile/sign-in", site.Get("/profile/sign-out").Path);
             Assert.Equal("/profile/sign-in", site.Get("/profile/manage").Path);
@@ -81,6 +81,9 @@ namespace MELSAVEL.Tests
             Assert.Contains("That email is already in use.", site.Post("/profile/edit", "ProfileId", id, "FirstName", "Casey", "LastName", "Jones", "Email", taken, "originalEmail", email).Text);
             Assert.Equal("/profile/manage", site.Post("/profile/edit", "ProfileId", id, "FirstName", "Kasey", "LastName", "Jones", "Email", email, "originalEmail", email).Path);
             Assert.Contains("Kasey Jones Email: " + email, site.Get("/profile/my-profile").Text);
+            string takenId = Site.Scalar("SELECT ProfileId FROM Profiles WHERE Email = @0", taken);
+            site.Post("/profile/edit", "ProfileId", takenId, "FirstName", "Kasey", "LastName", "Jones", "Email", taken, "originalEmail", taken);
+            Assert.Equal("Casey", Site.Scalar("SELECT FirstName FROM Profiles WHERE ProfileId = @0", takenId));
 
             Assert.Contains("Current password is incorrect.", site.Post("/profile/change-password", "profileId", id, "current", "nope", "password", "password2", "confirm", "password2").Text);
             Assert.Contains("Password changed succussfully.", site.Post("/profile/change-password", "profileId", id, "current", Password, "password", "password2", "confirm", "password2").Text);
@@ -100,6 +103,7 @@ namespace MELSAVEL.Tests
             string id = Regex.Match(page.Html, "name=\"profileId\" value=\"(\\d+)\"").Groups[1].Value;
             Assert.Equal(Site.Scalar("SELECT ProfileId FROM Profiles WHERE Email = @0", email), id);
 
+            Assert.Contains("Invalid parameters.", new Site().Post("/profile/reset-password", "profileId", id, "email", email, "password", "password4", "confirm", "password4").Text);
             page = site.Post("/profile/reset-password", "profileId", id, "email", email, "password", "password3", "confirm", "password3");
             Assert.Equal("/profile/manage", page.Path);
             Assert.Equal("/profile/manage", new Site().SignIn(email, "password3").Path);

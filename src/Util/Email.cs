@@ -43,7 +43,7 @@ namespace MELSAVEL.Util
 
         private static string siteUrl()
         {
-            return HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority);
+            return ConfigurationManager.AppSettings["SiteUrl"];
         }
 
         private static void send(string to, string subject, string body)

@@ -15,7 +15,8 @@ namespace MELSAVEL.Util
             var encryptor = new Encryptor();
             if (request.Cookies["_aspx"] != null)
             {
-                return Convert.ToInt32(encryptor.DecryptString(request.Cookies["_aspx"].Value));
+                try { return Convert.ToInt32(encryptor.DecryptString(request.Cookies["_aspx"].Value)); }
+                catch (Exception) { return 0; }
             }
             else if (request.Cookies["_aspy"] != null && request.Cookies["_aspz"] != null)
             {

@@ -153,6 +153,7 @@ namespace MELSAVEL.Profile
             {
                 ViewBag.ProfileId = profileId;
                 ViewBag.Email = TempData["Email"];
+                TempData.Keep("ProfileId");
                 return View("Reset-Password");
             }
             else
@@ -173,6 +174,7 @@ namespace MELSAVEL.Profile
                     var profile = Repo.GetProfile(Convert.ToInt32(values[2]));
                     if (profile.ProfileId > 0 && DateTime.Now <= reset.AddHours(1))
                     { 
+                        TempData["ProfileId"] = profile.ProfileId;
                         ViewBag.ProfileId = profile.ProfileId;
                         ViewBag.Email = profile.Email;
                         return View();
@@ -188,7 +190,8 @@ namespace MELSAVEL.Profile
         [HttpPost, ActionName("reset-password")]
         public ActionResult ResetPassword(int profileId, string email, string password, string confirm)
         {
-            if (profileId <= 0)
+            // the profile must come from a valid reset link or a sign-in that needs a reset
+            if (profileId <= 0 || profileId != Convert.ToInt32(TempData.Peek("ProfileId")))
             {
                 TempData["Error"] = "Invalid parameters. Please try again.";
             }
@@ -200,6 +203,7 @@ namespace MELSAVEL.Profile
             {
                 if (Repo.ChangePassword(profileId, password))
                 {
+                    TempData.Remove("ProfileId");
                     TempData["Success"] = "Password reset succussfully.";
                     setProfileCookie(profileId, null, null, false);
                     return RedirectToAction("manage");
@@ -240,6 +244,8 @@ namespace MELSAVEL.Profile
         [HttpPost]
         public ActionResult Edit(Model profile, string originalEmail)
         {
+            if (profile.ProfileId <= 0 || profile.ProfileId != getProfileId())
+                return RedirectToAction("sign-in");
             if (originalEmail != profile.Email && Repo.GetProfileId(profile.Email) > 0)
             {
                 TempData["Error"] = "That email is already in use. Please try another.";
@@ -311,12 +317,8 @@ namespace MELSAVEL.Profile
         #region helpers
         private void setProfileCookie(int profileId, string email, string password, bool remember)
         {
-            setCookie("_aspx", profileId.ToString(), true, 0);
-            if (remember)
-            {
-                setCookie("_aspy", email, true, 30);
-                setCookie("_aspz", password, true, 30);
-            }
+            // a remembered sign-in keeps the profile's cookie for 30 days, never the password
+            setCookie("_aspx", profileId.ToString(), true, remember ? 30 : 0);
         }
 
         /// <summary>
@@ -345,7 +347,8 @@ namespace MELSAVEL.Profile
             if (Request.Cookies["_aspx"] != null)
             {
                 var xx = Request.Cookies["_aspx"].Value;
-                return Convert.ToInt32(encryptor.DecryptString(xx));
+                try { return Convert.ToInt32(encryptor.DecryptString(xx)); }
+                catch (Exception) { return 0; }
             }
             else if (Request.Cookies["_aspy"] != null && Request.Cookies["_aspz"] != null)
             {
