@@ -67,9 +67,15 @@ namespace MELSAVEL.Tests
             int game = lg.Game(0, 1, false);
             int first = lg.Goal(game, 0), second = lg.Goal(game, 1);
             var admin = Site.Admin();
+            string goal = "/goal/delete?goalId=" + first + "&gameId=" + game;
 
-            Assert.Contains("Goal deleted successfully.", admin.Get("/goal/delete?goalId=" + first + "&gameId=" + game).Text);
-            Assert.Equal("/game/" + game + "/boxscore", admin.Get("/game/deletegoal?goalId=" + second + "&gameId=" + game).Path);
+            Assert.Contains("You do not have permission to delete this goal.", lg.Manager(0).Post(goal).Text);
+            Assert.Contains("Not authorized to delete goals.", new Site().Post("/game/deletegoal?goalId=" + second + "&gameId=" + game).Text);
+            Assert.Equal("2", Site.Scalar("SELECT COUNT(*) FROM Goals2 WHERE GameId = @0", game));
+
+            Assert.Contains("<form method=\"post\" action=\"" + goal.Replace("&", "&amp;") + "\">", admin.Get("/game/" + game + "/boxscore").Html);
+            Assert.Contains("Goal deleted successfully.", admin.Post(goal).Text);
+            Assert.Equal("/game/" + game + "/boxscore", admin.Post("/game/deletegoal?goalId=" + second + "&gameId=" + game).Path);
             Assert.Equal("0", Site.Scalar("SELECT COUNT(*) FROM Goals2 WHERE GameId = @0", game));
         }
 
@@ -90,19 +96,26 @@ namespace MELSAVEL.Tests
             manager.Post("/penalty/save", "manager", "true", "PenaltyId", penaltyId, "GameId", g, "TeamId", team, "Period", "3", "Time", "00:12:00",
                 "Player", lg.Players[1, 1].ToString(), "Offense", "11", "PenaltyType", "2");
             Assert.Equal(lg.Players[1, 1].ToString(), Site.Scalar("SELECT Player FROM Penalties2 WHERE PenaltyId = @0", penaltyId));
+            // the other team's manager cannot change it
+            lg.Manager(0).Post("/penalty/save", "manager", "true", "PenaltyId", penaltyId, "GameId", g, "TeamId", lg.Teams[0].ToString(), "Period", "3", "Time", "00:12:00",
+                "Player", lg.Players[0, 0].ToString(), "Offense", "11", "PenaltyType", "2");
+            Assert.Equal(lg.Players[1, 1].ToString(), Site.Scalar("SELECT Player FROM Penalties2 WHERE PenaltyId = @0", penaltyId));
 
-            Assert.Contains("Penalty deleted successfully.", Site.Admin().Get("/game/deletepenalty?penaltyId=" + penaltyId + "&gameId=" + g).Text);
+            string delete = "/game/deletepenalty?penaltyId=" + penaltyId + "&gameId=" + g;
+            Assert.Contains("Not authorized to delete penalties.", manager.Post(delete).Text);
+            Assert.Contains("Penalty deleted successfully.", Site.Admin().Post(delete).Text);
             Assert.Null(Site.Scalar("SELECT PenaltyId FROM Penalties2 WHERE PenaltyId = @0", penaltyId));
         }
 
         [Fact]
-        public void SignedInVisitorCompletesAndReopensAGame()
+        public void ManagersOfTheGameCompleteAndReopenIt()
         {
             var lg = new TestLeague();
             int game = lg.Game(0, 1, false);
             string completed = "SELECT Completed FROM Games2 WHERE GameId = @0";
 
             Assert.Contains("Server error.", new Site().Get("/game/" + game + "/status?status=true").Text);
+            Assert.Contains("Server error.", lg.Manager(2).Get("/game/" + game + "/status?status=true").Text);
             Assert.Equal("False", Site.Scalar(completed, game));
 
             var manager = lg.Manager(0);
@@ -147,17 +160,19 @@ namespace MELSAVEL.Tests
             int game = lg.Game(0, 1, false);
             string g = game.ToString(), rosters = "SELECT GROUP_CONCAT(CONCAT(TeamId, ':', PlayerId) ORDER BY PlayerId) FROM GameRosters WHERE GameId = @0";
             var manager = lg.Manager(0);
+            Assert.Contains("Not authorized to change rosters.", lg.Manager(2).Post("/game/saveroster", "gameId", g, "homeId", lg.Teams[1].ToString(), "awayId", lg.Teams[0].ToString(), "current", "").Text);
 
             manager.Post("/game/saveroster", "gameId", g, "homeId", lg.Teams[1].ToString(), "awayId", lg.Teams[0].ToString(),
                 "homePlayers", lg.Players[1, 0].ToString(), "awayPlayers", lg.Players[0, 0] + "," + lg.Players[0, 1], "current", "");
             Assert.Equal(lg.Teams[0] + ":" + lg.Players[0, 0] + "," + lg.Teams[0] + ":" + lg.Players[0, 1] + "," + lg.Teams[1] + ":" + lg.Players[1, 0], Site.Scalar(rosters, game));
             var page = manager.Post("/game/saveroster", "gameId", g, "homeId", lg.Teams[1].ToString(), "awayId", lg.Teams[0].ToString(),
-                "homePlayers", "", "awayPlayers", lg.Players[0, 1].ToString(), "current", lg.Players[0, 0] + "," + lg.Players[0, 1] + "," + lg.Players[1, 0]);
+                "awayPlayers", lg.Players[0, 1].ToString(), "current", lg.Players[0, 0] + "," + lg.Players[0, 1] + "," + lg.Players[1, 0]);
             Assert.Contains("Rosters saved successfully.", page.Text);
             Assert.Equal(lg.Teams[0] + ":" + lg.Players[0, 1], Site.Scalar(rosters, game));
 
             string json = "{\"rosters\":[{\"GameId\":" + g + ",\"TeamId\":" + lg.Teams[1] + ",\"PlayerId\":" + lg.Players[1, 1] + "}]}";
             Assert.Contains("Must login to make changes.", new Site().PostJson("/game/savegamerosters", json).Html);
+            Assert.Contains("Not authorized to change rosters.", lg.Manager(2).PostJson("/game/savegamerosters", json).Html);
             Assert.Contains("\"success\":true", manager.PostJson("/game/savegamerosters", json).Html);
             Assert.Equal(lg.Teams[1] + ":" + lg.Players[1, 1], Site.Scalar(rosters, game));
             Assert.Contains("Invalid parameters.", manager.PostJson("/game/savegamerosters", json.Replace(lg.Players[1, 1].ToString(), "12")).Html);

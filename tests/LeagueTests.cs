@@ -66,8 +66,11 @@ namespace MELSAVEL.Tests
             Assert.Contains("action=\"/game/save\"", admin.Get(schedule).Html);
             Assert.DoesNotContain("action=\"/game/save\"", new Site().Get(schedule).Html);
 
-            var page = admin.PostFrom(schedule, "/game/save", "GameId", "0", "SeasonId", lg.SeasonId.ToString(), "Date", "2030-12-24", "Time", "18:30",
-                "GameType", "0", "AwayId", lg.Teams[0].ToString(), "HomeId", lg.Teams[1].ToString(), "Description", "");
+            string[] game = { "GameId", "0", "SeasonId", lg.SeasonId.ToString(), "Date", "2030-12-24", "Time", "18:30", "GameType", "0", "AwayId", lg.Teams[0].ToString(), "HomeId", lg.Teams[1].ToString() };
+            Assert.Contains("Not authorized to save games.", lg.Manager(0).PostFrom(schedule, "/game/save", game).Text);
+            Assert.Null(Site.Scalar("SELECT GameId FROM Games2 WHERE SeasonId = @0", lg.SeasonId));
+
+            var page = admin.PostFrom(schedule, "/game/save", game);
             Assert.Equal(schedule, page.Path);
             Assert.Contains("Game saved successfully.", page.Text);
             Assert.Contains("Tue Dec 24, 2030 6:30 PM", page.Text);
@@ -112,6 +115,7 @@ namespace MELSAVEL.Tests
             string[] season = { "SeasonId", "0", "LeagueId", lg.LeagueId.ToString(), "SeasonStart", "3", "Year", "2031", "PeriodCount", "3", "PeriodLength", "00:15:00",
                 "MinorPenaltyLength", "00:02:00", "MajorPenaltyLength", "00:05:00", "RosterLimit", "20", "RosterLockDate", "2031-05-01" };
 
+            Assert.Contains("Not authorized to save seasons.", lg.Manager(0).Post("/season/save", season).Text);
             var page = admin.Post("/season/save", season);
             Assert.Equal("/league/" + lg.LeagueId + "/seasons", page.Path);
             Assert.Contains("Season saved successfully.", page.Text);

@@ -25,24 +25,31 @@ namespace MELSAVEL.Tests
             Assert.DoesNotContain("/player/save-instance", new Site().Get(roster).Html);
 
             string last = Site.Unique("Rookie");
-            string json = manager.Post("/player/saveajax", "FirstName", "Ron", "LastName", last).Html;
+            Assert.Contains("You do not have permission to save this player.", lg.Manager(1).Post("/player/saveajax", "TeamId", team, "FirstName", "Ron", "LastName", last).Html);
+            string json = manager.Post("/player/saveajax", "TeamId", team, "FirstName", "Ron", "LastName", last).Html;
             string playerId = Regex.Match(json, "\"PlayerId\":(\\d+)").Groups[1].Value;
             Assert.Contains("Error saving player.", manager.Post("/player/saveajax", "FirstName", "", "LastName", last).Html);
-            Assert.Contains("\"PlayerId\":" + playerId, manager.Post("/player/search", "firstName", "", "lastName", last.Substring(0, 9)).Html);
+            Assert.Contains("\"PlayerId\":" + playerId, manager.Post("/player/search", "lastName", last.Substring(0, 9)).Html);
             Assert.Contains("Must provide at least 3 letters of last name.", manager.Post("/player/search", "firstName", "Ron", "lastName", "Ro").Html);
+            Assert.Contains("Must provide at least 3 letters of last name.", manager.Post("/player/search", "firstName", "Ron").Html);
 
             var page = manager.Post("/player/save-instance", "InstanceId", "0", "PlayerId", playerId, "TeamId", team, "SeasonId", season, "Number", "77", "Position", "D");
             Assert.Equal(roster, page.Path);
             Assert.Contains("77 Ron " + last + " D", page.Text);
             Assert.Contains("Parameters invalid.", manager.Post("/player/save-instance", "PlayerId", "12", "TeamId", team, "SeasonId", season).Text);
+            Assert.Contains("You do not have permission to change this roster.", new Site().Post("/player/save-instance", "PlayerId", playerId, "TeamId", team, "SeasonId", season).Text);
 
             string instance = Site.Scalar("SELECT InstanceId FROM PlayerToTeam WHERE PlayerId = @0", playerId);
             manager.Post("/player/save-instance", "InstanceId", instance, "PlayerId", playerId, "TeamId", team, "SeasonId", season, "Number", "78", "Position", "F");
+            Assert.Contains("You do not have permission to save this player.", new Site().Post("/player/save", "PlayerId", playerId, "TeamId", team, "FirstName", "Bob", "LastName", last).Text);
             page = manager.Post("/player/save", "PlayerId", playerId, "TeamId", team, "FirstName", "Rob", "LastName", last);
             Assert.Equal("/team/" + team + "/roster", page.Path);
             Assert.Contains("78 Rob " + last + " F", page.Text);
 
-            page = manager.Get("/player/remove-instance/" + instance + "?ret=" + System.Uri.EscapeDataString(roster));
+            page = new Site().Post("/player/remove-instance/" + instance + "?ret=" + System.Uri.EscapeDataString("http://localhost:9/"));
+            Assert.Equal("/team/" + team + "/roster", page.Path);
+            Assert.Contains("You do not have permission to change this roster.", page.Text);
+            page = manager.Post("/player/remove-instance/" + instance + "?ret=" + System.Uri.EscapeDataString(roster));
             Assert.Contains("Roster entry removed successfully.", page.Text);
             Assert.DoesNotContain(last, page.Text);
         }
@@ -57,6 +64,7 @@ namespace MELSAVEL.Tests
             var admin = Site.Admin();
             var known = lg.Manager(0);
             string knownEmail = Site.Scalar("SELECT Email FROM Profiles ORDER BY ProfileId DESC LIMIT 1");
+            Assert.Contains("Not authorized to grant permissions.", known.Post("/permission/add", "Type", "3", "ObjectId", lg.Teams[1].ToString(), "email", knownEmail).Text);
             var page = admin.Post("/permission/add", "Type", "3", "ObjectId", lg.Teams[1].ToString(), "email", knownEmail);
             Assert.Contains("Permission granted successfully.", page.Text);
             Assert.Contains(knownEmail, page.Text);
@@ -69,7 +77,8 @@ namespace MELSAVEL.Tests
             Assert.Equal("/profile/reset", new Site().SignIn(newEmail, key).Path);
 
             string permission = Site.Scalar("SELECT p.PermissionId FROM Permissions p INNER JOIN Profiles pr ON pr.ProfileId = p.ProfileId WHERE pr.Email = @0", newEmail);
-            page = admin.Get("/permission/remove/" + permission);
+            Assert.Contains("Not authorized to remove permissions.", lg.Manager(2).Post("/permission/remove/" + permission).Text);
+            page = admin.Post("/permission/remove/" + permission);
             Assert.Contains("Permission removed successfully.", page.Text);
             Assert.DoesNotContain(newEmail, page.Text);
         }

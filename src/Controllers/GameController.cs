@@ -30,7 +30,8 @@ namespace MELSAVEL.Game
 
         public ActionResult Status(int id, bool status)
         {
-            if (Util.Helpers.GetProfileId(Request, Response) > 0)
+            Game.Model game = Repo.GetGame(id);
+            if (game.GameId > 0 && accessLevel(game) > 0)
             {
                 if (Repo.UpdateGameStatus(id, status))
                     TempData["Success"] = "Game updated successfully.";
@@ -46,16 +47,21 @@ namespace MELSAVEL.Game
         [HttpPost]
         public ActionResult Save(Game.Model game)
         {
+            int profileId = Util.Helpers.GetProfileId(Request, Response);
+
             if (game.Valid())
             {
-                if (Repo.SaveGame(game))
+                // an existing game is checked by its stored league, as its season is not saved
+                if (!(game.GameId > 0 ? Repo.Authorized(game.GameId, profileId) : Season.Repo.Authorized(game.SeasonId, profileId)))
+                    TempData["Error"] = "Not authorized to save games.";
+                else if (Repo.SaveGame(game))
                     TempData["Success"] = "Game saved successfully.";
                 else
                     TempData["Error"] = "Server error. Please try again shortly.";
             }
             else
                 TempData["Error"] = "Parameters invalid. Please try again.";
-            return Redirect(Request.UrlReferrer.AbsolutePath);
+            return Redirect(Request.UrlReferrer?.AbsolutePath ?? "/league/" + Season.Repo.GetSeason(game.SeasonId).LeagueId + "/schedule");
         }
 
         [HttpPost]
@@ -74,7 +80,7 @@ namespace MELSAVEL.Game
             else
                 TempData["Error"] = "Not authorized to forfeit games.";
 
-            return Redirect(Request.UrlReferrer.AbsolutePath);
+            return Redirect(Request.UrlReferrer?.AbsolutePath ?? "/game/" + gameId + "/boxscore");
         }
 
         [HttpPost]
@@ -93,12 +99,15 @@ namespace MELSAVEL.Game
             else
                 TempData["Error"] = "Not authorized to delete games.";
 
-            return Redirect(Request.UrlReferrer.AbsolutePath);
+            return Redirect(Request.UrlReferrer?.AbsolutePath ?? "/profile/manage");
         }
 
+        [HttpPost]
         public ActionResult DeleteGoal(int goalId, int gameId)
         {
-            if (Goal.Repo.DeleteGoal(goalId))
+            if (!Repo.Authorized(gameId, Util.Helpers.GetProfileId(Request, Response)) || !Goal.Repo.GetGoals(gameId).Exists(gl => gl.GoalId == goalId))
+                TempData["Error"] = "Not authorized to delete goals.";
+            else if (Goal.Repo.DeleteGoal(goalId))
                 TempData["Success"] = "Goal deleted successfully.";
             else
                 TempData["Error"] = "Server error. Please try again shortly.";
@@ -106,9 +115,12 @@ namespace MELSAVEL.Game
             return Redirect("/game/" + gameId + "/boxscore");
         }
 
+        [HttpPost]
         public ActionResult DeletePenalty(int penaltyId, int gameId)
         {
-            if (Penalty.Repo.DeletePenalty(penaltyId))
+            if (!Repo.Authorized(gameId, Util.Helpers.GetProfileId(Request, Response)) || !Penalty.Repo.GetPenalties(gameId).Exists(pn => pn.PenaltyId == penaltyId))
+                TempData["Error"] = "Not authorized to delete penalties.";
+            else if (Penalty.Repo.DeletePenalty(penaltyId))
                 TempData["Success"] = "Penalty deleted successfully.";
             else
                 TempData["Error"] = "Server error. Please try again shortly.";
@@ -119,11 +131,14 @@ namespace MELSAVEL.Game
         [HttpPost]
         public ActionResult SaveRoster(int gameId, int homeId, int awayId, string homePlayers, string awayPlayers, string current)
         {
-            if (gameId > 0 && homeId > 0 && awayId > 0)
+            Game.Model game = Repo.GetGame(gameId);
+            if (game.GameId == 0 || accessLevel(game) == 0)
+                TempData["Error"] = "Not authorized to change rosters.";
+            else if (gameId > 0 && homeId > 0 && awayId > 0)
             {
-                int[] home = homePlayers.Length > 0 ? homePlayers.Split(',').Select(x => int.Parse(x)).ToArray() : new int[0];
-                int[] away = awayPlayers.Length > 0 ? awayPlayers.Split(',').Select(x => int.Parse(x)).ToArray() : new int[0];
-                int[] cur = current.Length > 0 ? current.Split(',').Select(x => int.Parse(x)).ToArray() : new int[0];
+                int[] home = !string.IsNullOrEmpty(homePlayers) ? homePlayers.Split(',').Select(x => int.Parse(x)).ToArray() : new int[0];
+                int[] away = !string.IsNullOrEmpty(awayPlayers) ? awayPlayers.Split(',').Select(x => int.Parse(x)).ToArray() : new int[0];
+                int[] cur = !string.IsNullOrEmpty(current) ? current.Split(',').Select(x => int.Parse(x)).ToArray() : new int[0];
 
                 var added = home.Except(cur);
                 var addedAway = away.Except(cur);
@@ -145,6 +160,10 @@ namespace MELSAVEL.Game
         {
             if (Util.Helpers.GetProfileId(Request, Response) == 0)
                 return Json(new { success = false, message = "Must login to make changes." });
+
+            Game.Model game = Repo.GetGame(rosters != null ? rosters[0].GameId : gameId);
+            if (game.GameId == 0 || accessLevel(game) == 0)
+                return Json(new { success = false, message = "Not authorized to change rosters." });
 
             if (rosters != null)
             {

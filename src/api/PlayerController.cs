@@ -3,15 +3,19 @@ using System.Web.Mvc;
 namespace MELSAVEL.Player {
 	public class PlayerController : Controller
 	{
+		[HttpPost]
 		[ActionName("remove-instance")]
 		public ActionResult RemoveInstance(int id, string ret)
 		{
-			if (Repo.RemoveInstance(id))
+			var instance = Repo.GetInstance(id);
+			if (!Team.Repo.Authorized(instance.TeamId, Util.Helpers.GetProfileId(Request, Response)))
+				TempData["Error"] = "You do not have permission to change this roster.";
+			else if (Repo.RemoveInstance(id))
 				TempData["Success"] = "Roster entry removed successfully.";
 			else
 				TempData["Error"] = "Server error. Please try again.";
 
-			return Redirect(ret);
+			return Redirect(Url.IsLocalUrl(ret) ? ret : "/team/" + instance.TeamId + "/roster");
 		}
 
 		[HttpPost]
@@ -20,7 +24,9 @@ namespace MELSAVEL.Player {
 		{
 			if (player.InstanceValid())
 			{
-				if (Repo.SaveInstance(player))
+				if (!Team.Repo.Authorized(player.TeamId, Util.Helpers.GetProfileId(Request, Response)))
+					TempData["Error"] = "You do not have permission to change this roster.";
+				else if (Repo.SaveInstance(player))
 					TempData["Success"] = "Roster entry saved successfully.";
 				else
 					TempData["Error"] = "Server error. Please try again.";
@@ -36,7 +42,9 @@ namespace MELSAVEL.Player {
 		{
 			if (player.PlayerValid())
 			{
-				if (Repo.SavePlayer(player).PlayerId > 0)
+				if (!Team.Repo.Authorized(player.TeamId, Util.Helpers.GetProfileId(Request, Response)))
+					TempData["Error"] = "You do not have permission to save this player.";
+				else if (Repo.SavePlayer(player).PlayerId > 0)
 					TempData["Success"] = "Player updated successfully.";
 				else
 					TempData["Error"] = "Server error. Please try again.";
@@ -52,6 +60,8 @@ namespace MELSAVEL.Player {
 		{
 			if (player.PlayerValid())
 			{
+				if (!Team.Repo.Authorized(player.TeamId, Util.Helpers.GetProfileId(Request, Response)))
+					return Json(new { Error = "You do not have permission to save this player." });
 				var p = Repo.SavePlayer(player);
 				if (p.PlayerId > 0)
 					return Json(p);
@@ -65,7 +75,7 @@ namespace MELSAVEL.Player {
 		[HttpPost]
 		public JsonResult Search(string firstName, string lastName)
 		{
-			if (lastName.Length < 3)
+			if (lastName == null || lastName.Length < 3)
 				return Json(new { Error = "Must provide at least 3 letters of last name." });
 
 			var players = Repo.FindPlayers(firstName, lastName);

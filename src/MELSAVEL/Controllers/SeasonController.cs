@@ -11,9 +11,11 @@ namespace MELSAVEL.Season
         [HttpPost]
         public ActionResult Save(Model season)
         {
+            int profileId = Util.Helpers.GetProfileId(Request, Response);
             if (season.Valid())
             {
-                if (Repo.Save(season)) TempData["Success"] = "Season saved successfully.";
+                if (!(season.SeasonId > 0 ? Repo.Authorized(season.SeasonId, profileId) : League.Repo.Authorized(season.LeagueId, profileId))) TempData["Error"] = "Not authorized to save seasons.";
+                else if (Repo.Save(season)) TempData["Success"] = "Season saved successfully.";
                 else TempData["Error"] = "Server error. Please try again shortly.";
             }
             else TempData["Error"] = "Parameters invalid. Please try again.";

@@ -85,6 +85,21 @@ namespace MELSAVEL.League
             return league;
         }
 
+        /// <summary>Checks if a profile can manage the given league.</summary>
+        /// <param name="leagueId">The league ID.</param>
+        /// <param name="profileId">The profile ID.</param>
+        /// <returns>True/false</returns>
+        public static bool Authorized(int leagueId, int profileId)
+        {
+            MySqlCommand command = new MySqlCommand("SELECT p.PermissionId FROM Leagues2 l LEFT JOIN Permissions p " +
+                                                   "ON ((p.ObjectId = l.LeagueId OR p.ObjectId = l.ParentLeagueId) AND (p.Type = 1 OR p.Type = 2)) OR p.Type = 0 " +
+                                                   "WHERE l.LeagueId = @l AND p.ProfileId = @p;");
+            command.Parameters.AddWithValue("@l", leagueId);
+            command.Parameters.AddWithValue("@p", profileId);
+
+            return Util.Data.GetInt(command) > 0;
+        }
+
         /// <summary>Gets a league, its seasons, the given season and its teams, then the result sets of a query over the season @sn.</summary>
         private static Model getLeague(int leagueId, int? seasonId, string query, string[] names)
         {

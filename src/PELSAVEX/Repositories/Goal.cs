@@ -58,7 +58,7 @@ namespace MELSAVEL.Goal
             if (goal.GoalId > 0)
             {
                 cmd.CommandText = string.Format("UPDATE Goals2 SET TeamId = @tId, Period = @p, Time = @t, Scorer = @s, " +
-                                                "PrimaryAssist = @pa, SecondaryAssist = @sa, SpecialType = @st WHERE GoalId = @g;");
+                                                "PrimaryAssist = @pa, SecondaryAssist = @sa, SpecialType = @st WHERE GoalId = @g AND TeamId = @tId;");
                 cmd.Parameters.AddWithValue("@g", goal.GoalId);
             }
             else
@@ -81,8 +81,9 @@ namespace MELSAVEL.Goal
 
         public static bool UpdatePoints(Goal.Model goal)
         {
-            MySqlCommand cmd = new MySqlCommand("UPDATE Goals2 SET Scorer = @s, PrimaryAssist = @pa, SecondaryAssist = @sa WHERE GoalId = @g;");
+            MySqlCommand cmd = new MySqlCommand("UPDATE Goals2 SET Scorer = @s, PrimaryAssist = @pa, SecondaryAssist = @sa WHERE GoalId = @g AND TeamId = @tId;");
             cmd.Parameters.AddWithValue("@g", goal.GoalId);
+            cmd.Parameters.AddWithValue("@tId", goal.TeamId);
             cmd.Parameters.AddWithValue("@s", goal.Scorer);
             cmd.Parameters.AddWithValue("@pa", goal.PrimaryAssist);
             cmd.Parameters.AddWithValue("@sa", goal.SecondaryAssist);

@@ -27,9 +27,12 @@ namespace MELSAVEL.Goal
 			return Redirect("/game/" + goal.GameId + "/boxscore");
 		}
 
+		[HttpPost]
 		public ActionResult Delete(int goalId, int gameId)
 		{
-			if (Repo.DeleteGoal(goalId))
+			if (!Game.Repo.Authorized(gameId, Helpers.GetProfileId(Request, Response)) || !Repo.GetGoals(gameId).Exists(gl => gl.GoalId == goalId))
+				TempData["Error"] = "You do not have permission to delete this goal.";
+			else if (Repo.DeleteGoal(goalId))
 				TempData["Success"] = "Goal deleted successfully.";
 			else
 				TempData["Error"] = "Server error. Please try again shortly.";

@@ -37,7 +37,7 @@ namespace MELSAVEL.Penalty
 			var cmd = new MySqlCommand();
 			if (penalty.PenaltyId > 0)
 			{
-				cmd.CommandText = "UPDATE Penalties2 SET TeamId = @tId, Period = @p, Time = @t, Player = @pl, Offense = @o, PenaltyType = @type WHERE PenaltyId = @pId;";
+				cmd.CommandText = "UPDATE Penalties2 SET TeamId = @tId, Period = @p, Time = @t, Player = @pl, Offense = @o, PenaltyType = @type WHERE PenaltyId = @pId AND TeamId = @tId;";
 				cmd.Parameters.AddWithValue("@pId", penalty.PenaltyId);
 			}
 			else
@@ -57,8 +57,9 @@ namespace MELSAVEL.Penalty
 
 		public static bool UpdatePlayer(Model penalty)
 		{
-			var cmd = new MySqlCommand("UPDATE Penalties2 SET Player = @pl WHERE PenaltyId = @p;");
+			var cmd = new MySqlCommand("UPDATE Penalties2 SET Player = @pl WHERE PenaltyId = @p AND TeamId = @tId;");
 			cmd.Parameters.AddWithValue("@p", penalty.PenaltyId);
+			cmd.Parameters.AddWithValue("@tId", penalty.TeamId);
 			cmd.Parameters.AddWithValue("@pl", penalty.Player);
 			return Data.ExecuteCommand(cmd);
 		}

@@ -12,8 +12,11 @@ namespace MELSAVEL.Permission {
 			{
 				// load the profile of the signed in user, to be used in email notifications
 				var profile = MELSAVEL.Profile.Repo.GetProfile(profileId);
+				// only those who manage the object can grant permissions on it
+				if (!manages(perm, profileId))
+					TempData["Error"] = "Not authorized to grant permissions.";
 				// verify that submitted email is formatted properly
-				if (Util.Helpers.ValidEmail(email))
+				else if (Util.Helpers.ValidEmail(email))
 				{
 					// load this profile
 					var newProfile = MELSAVEL.Profile.Repo.GetProfile(email);
@@ -76,12 +79,15 @@ namespace MELSAVEL.Permission {
 				return Redirect("/profile/sign-in");
 		}
 
+		[HttpPost]
 		public ActionResult Remove(int id)
 		{
 			var perm = Repo.GetPermission(id);
 			if (perm.PermissionId > 0)
 			{
-				if (Repo.Delete(id))
+				if (!manages(perm, Util.Helpers.GetProfileId(Request, Response)))
+					TempData["Error"] = "Not authorized to remove permissions.";
+				else if (Repo.Delete(id))
 					TempData["Success"] = "Permission removed successfully.";
 				else
 					TempData["Error"] = "Server error. Please try again shortly.";
@@ -94,6 +100,12 @@ namespace MELSAVEL.Permission {
 			}
 
 			return HttpNotFound();
+		}
+
+		/// <summary>Whether a profile manages the object of a permission: the team, or anything for an admin.</summary>
+		private static bool manages(Model perm, int profileId)
+		{
+			return perm.Type == 3 ? Team.Repo.Authorized(perm.ObjectId, profileId) : Repo.GetPermissions(profileId).Exists(p => p.Type == 0);
 		}
 	}
 }

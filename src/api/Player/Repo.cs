@@ -101,7 +101,7 @@ namespace MELSAVEL.Player {
 		{
 			var cmd = new MySqlCommand("SELECT * FROM Players2 "+
 				"WHERE REPLACE(FirstName,'''','') LIKE @f AND REPLACE(LastName,'''','') LIKE @l;");
-			cmd.Parameters.AddWithValue("@f", "%" + firstName.Trim().Replace("'","") + "%");
+			cmd.Parameters.AddWithValue("@f", "%" + (firstName ?? "").Trim().Replace("'","") + "%");
 			cmd.Parameters.AddWithValue("@l", "%" + lastName.Trim().Replace("'", "") + "%");
 			return Data.GetModels<Model>(cmd);
 		}
@@ -154,8 +154,9 @@ namespace MELSAVEL.Player {
 			var cmd = new MySqlCommand();
 			if (player.InstanceId > 0)
 			{
-				cmd.CommandText = "UPDATE PlayerToTeam SET PlayerId = @p, Number = @n, Position = @pos WHERE InstanceId = @i;";
+				cmd.CommandText = "UPDATE PlayerToTeam SET PlayerId = @p, Number = @n, Position = @pos WHERE InstanceId = @i AND TeamId = @t;";
 				cmd.Parameters.AddWithValue("@i", player.InstanceId);
+				cmd.Parameters.AddWithValue("@t", player.TeamId);
 			}
 			else
 			{
@@ -168,6 +169,13 @@ namespace MELSAVEL.Player {
 			cmd.Parameters.AddWithValue("@n", player.Number);
 			cmd.Parameters.AddWithValue("@pos", player.Position);
 			return Data.ExecuteCommand(cmd);
+		}
+
+		public static Model GetInstance(int instanceId)
+		{
+			var cmd = new MySqlCommand(Query + "WHERE i.InstanceId = @i;");
+			cmd.Parameters.AddWithValue("@i", instanceId);
+			return Data.GetModel<Model>(cmd);
 		}
 
 		public static bool RemoveInstance(int instanceId)
