@@ -30,8 +30,7 @@ namespace MELSAVEL.Game
 
         public ActionResult Status(int id, bool status)
         {
-            Game.Model game = Repo.GetGame(id);
-            if (game.GameId > 0 && accessLevel(game) > 0)
+            if (canManage(id))
             {
                 if (Repo.UpdateGameStatus(id, status))
                     TempData["Success"] = "Game updated successfully.";
@@ -131,8 +130,7 @@ namespace MELSAVEL.Game
         [HttpPost]
         public ActionResult SaveRoster(int gameId, int homeId, int awayId, string homePlayers, string awayPlayers, string current)
         {
-            Game.Model game = Repo.GetGame(gameId);
-            if (game.GameId == 0 || accessLevel(game) == 0)
+            if (!canManage(gameId))
                 TempData["Error"] = "Not authorized to change rosters.";
             else if (gameId > 0 && homeId > 0 && awayId > 0)
             {
@@ -161,8 +159,7 @@ namespace MELSAVEL.Game
             if (Util.Helpers.GetProfileId(Request, Response) == 0)
                 return Json(new { success = false, message = "Must login to make changes." });
 
-            Game.Model game = Repo.GetGame(rosters != null ? rosters[0].GameId : gameId);
-            if (game.GameId == 0 || accessLevel(game) == 0)
+            if (!canManage(rosters != null ? rosters[0].GameId : gameId))
                 return Json(new { success = false, message = "Not authorized to change rosters." });
 
             if (rosters != null)
@@ -181,6 +178,13 @@ namespace MELSAVEL.Game
             }
             else
                 return Json(new { success = false, message = "No parameters received. Please try again shortly." });
+        }
+
+        /// <summary>Whether the signed-in profile manages the game at any level that its box score offers.</summary>
+        private bool canManage(int gameId)
+        {
+            Game.Model game = Repo.GetGame(gameId);
+            return game.GameId > 0 && accessLevel(game) > 0;
         }
 
         private int accessLevel(Game.Model game)
