@@ -46,7 +46,7 @@ namespace MELSAVEL.League
                     home.GoalsFor += homeScore;
                     away.GoalsAgainst += homeScore;
                     home.GoalsAgainst += awayScore;
-                    bool ot = Goals.Count(g => g.GameId == game.GameId && g.Period > 3) > 0 ? true : false;
+                    bool ot = Goals.Count(g => g.GameId == game.GameId && g.Period > 3) > 0;
                     if (awayScore > homeScore)
                     {
                         away.Wins++;

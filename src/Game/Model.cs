@@ -237,9 +237,9 @@ namespace MELSAVEL.Game
 
             var orderedPlayers = Players.Where(p => p.TeamId == teamId).ToList();
 
-            foreach (int _roster in Goals.Where(gl => gl.GameId == GameId && gl.TeamId == teamId).Select(gl => new int?[] { gl.Scorer, gl.PrimaryAssist, gl.SecondaryAssist }).ToList().SelectMany(id => id).Where(id => id < 200 && id != null).Distinct())
+            foreach (int number in Goals.Where(gl => gl.GameId == GameId && gl.TeamId == teamId).Select(gl => new int?[] { gl.Scorer, gl.PrimaryAssist, gl.SecondaryAssist }).ToList().SelectMany(id => id).Where(id => id < 200 && id != null).Distinct())
             {
-                orderedPlayers.Add(new Player.Model { PlayerId = _roster, Number = _roster });
+                orderedPlayers.Add(new Player.Model { PlayerId = number, Number = number });
             }
 
             foreach (var player in orderedPlayers.OrderByDescending(pl => pl.Number.HasValue).ThenBy(pl => pl.Number))

@@ -346,8 +346,8 @@ namespace MELSAVEL.Profile
             var encryptor = new Util.Encryptor();
             if (Request.Cookies["_aspx"] != null)
             {
-                var xx = Request.Cookies["_aspx"].Value;
-                try { return Convert.ToInt32(encryptor.DecryptString(xx)); }
+                var value = Request.Cookies["_aspx"].Value;
+                try { return Convert.ToInt32(encryptor.DecryptString(value)); }
                 catch (Exception) { return 0; }
             }
             else if (Request.Cookies["_aspy"] != null && Request.Cookies["_aspz"] != null)
